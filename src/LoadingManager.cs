@@ -81,7 +81,14 @@ public class LoadingManager : MonoBehaviour
         // Assumes the level at build index 2 is the one loaded; LoadGame accepts any index, but
         // this only unloads index 2.
         scenesLoading.Add(SceneManager.UnloadSceneAsync(2));
-        scenesLoading.Add(SceneManager.LoadSceneAsync(1, LoadSceneMode.Additive));
+        // The menu is made active once loaded, so the next LoadGame unloads it and not the boot
+        // scene.
+        AsyncOperation loadMenu = SceneManager.LoadSceneAsync(1, LoadSceneMode.Additive);
+        loadMenu.completed += (operation) =>
+        {
+            SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(1));
+        };
+        scenesLoading.Add(loadMenu);
 
         StartCoroutine(GetSceneLoadProgress());
         StartCoroutine(GetTotalProgress());

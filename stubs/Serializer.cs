@@ -41,7 +41,7 @@ namespace UnityEngine
                 if (t.Assembly == typeof(Object).Assembly && (t == typeof(Component) || t == typeof(Behaviour))) break;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly || f.IsLiteral) continue;
+                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly || f.IsLiteral) continue;
                     if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
                     if (!IsSerializable(f.FieldType)) continue;
                     list.Add(f);
