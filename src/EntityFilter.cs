@@ -111,21 +111,15 @@ public class EntityFilter
 
         if (targetChoice.HasFlag(TargetChoice.Name))
         {
-            if (entities.Count > 0)
+            // The named target is kept across calls while it lives; when it is gone another live
+            // match is picked, and it is cleared when no entity matches.
+            if (targetEntity == null || targetEntity.isDead)
             {
-                // The named target is picked once and kept across calls; it is cleared only when
-                // no entity matches.
-                if (targetEntity == null)
-                {
-                    // Pick a random entity and keep it as the named target
-                    targetEntity = entities.GetRandomValue();
-                    return new Entity[] { targetEntity };
-                }
+                // Pick a random entity and keep it as the named target
+                targetEntity = entities.Count > 0 ? entities.GetRandomValue() : null;
             }
-            else
-            {
-                targetEntity = null;
-            }
+            // The filter stands for its one target only.
+            return entities.Contains(targetEntity) ? new Entity[] { targetEntity } : new Entity[0];
         }
 
         // Add additionnalFilter

@@ -370,6 +370,10 @@ public class Rule : ScriptableObject
         {
             targets.EditProperties(entityStat.job,"job");
         }
+        if (targetFields.HasFlag(TargetFields.Alimentation) && changeAlimentationFood)
+        {
+            targets.EditProperties(entityStat.alimentation,"alimentation");
+        }
         if (targetFields.HasFlag(TargetFields.FoughtByJob))
         {
             var filtersToFightList = new List<Entity>();

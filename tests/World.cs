@@ -44,6 +44,8 @@ public abstract class World
         return e;
     }
 
+    protected static T Find<T>(int scene = 2) => Host.RootObjects(scene).SelectMany(r => r.GetComponentsInChildren<T>()).First();
+
     protected static CardUI[] Hand() => DeckManager.instance.cardHand.GetComponentsInChildren<CardUI>();
 
     protected static CardUI HandCard(string name) => Hand().First(c => c.card.cardName == name);
