@@ -311,6 +311,7 @@ namespace UnityEngine
             Input.Reset();
             GUILayout.labels.Clear();
             FMODUnity.RuntimeManager.Reset();
+            Resources.Clear();
             Application.quitRequested = false;
         }
     }

@@ -259,6 +259,8 @@ namespace UnityEngine
     {
         static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
 
+        internal static void Clear() => loaded.Clear();
+
         public static T Load<T>(string path) where T : Object
         {
             if (loaded.TryGetValue((path, typeof(T)), out var cached)) return (T)cached;
