@@ -5,13 +5,6 @@ using Xunit;
 /// <summary>Entity life (job 14).</summary>
 public class LifeTests : World
 {
-    /// <summary>Holds every other entity still, so one behaviour can be watched.</summary>
-    protected static void Only(params Entity[] keep)
-    {
-        foreach (var e in EntityManager.Instance.allEntities) e.isEnabled = keep.Contains(e);
-    }
-
-    protected static void SetParameter(string json) => JsonUtility.FromJsonOverwrite(json, Resources.Load<GlobalParameter>("GlobalParameter"));
 
     [Fact]
     public void EntitiesInitialiseGenderNameToolCarriedEntityAndPumpkin()

@@ -46,6 +46,14 @@ public abstract class World
 
     protected static T Find<T>(int scene = 2) => Host.RootObjects(scene).SelectMany(r => r.GetComponentsInChildren<T>()).First();
 
+    /// <summary>Holds every other entity still, so one behaviour can be watched.</summary>
+    protected static void Only(params Entity[] keep)
+    {
+        foreach (var e in EntityManager.Instance.allEntities) e.isEnabled = keep.Contains(e);
+    }
+
+    protected static void SetParameter(string json) => JsonUtility.FromJsonOverwrite(json, Resources.Load<GlobalParameter>("GlobalParameter"));
+
     protected static CardUI[] Hand() => DeckManager.instance.cardHand.GetComponentsInChildren<CardUI>();
 
     protected static CardUI HandCard(string name) => Hand().First(c => c.card.cardName == name);
