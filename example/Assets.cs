@@ -291,10 +291,10 @@ public class Assets
         treeSpawnerPrefab = Host.Prefab("TreeSpawner");
         treeSpawnerPrefab.AddComponent<TreeSpawner>();
 
-        damageTextPrefab = Host.Prefab("DamageTextParent");
-        var damageText = Child(damageTextPrefab, "DamageText").AddComponent<DamageTextTMP>();
-        damageText.parent = damageTextPrefab.transform;
-        damageText.tmp = damageText.gameObject.AddComponent<TextMeshPro>();
+        // Spawned under the holder that it lifts.
+        damageTextPrefab = Host.Prefab("DamageText");
+        var damageText = damageTextPrefab.AddComponent<DamageTextTMP>();
+        damageText.tmp = damageTextPrefab.AddComponent<TextMeshPro>();
 
         foreach (var tool in new[] { "LumberjackTool", "HunterTool", "GathererTool", "BouquetTool", "FadedBouquetTool", "Pumpkin" })
             poolPrefabs[tool] = Host.Prefab(tool);

@@ -109,6 +109,8 @@ public class CameraController : MonoBehaviour
                 keyToMove = KeyCode.Mouse0;
                 break;
         }
+
+        Init();
     }
 
     /// <summary>
