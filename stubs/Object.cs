@@ -21,8 +21,6 @@ namespace UnityEngine
 
         public string name { get => _name ?? ""; set => _name = value; }
 
-        public int GetInstanceID() => id;
-
         /// <summary>A destroyed object compares equal to null, as in Unity.</summary>
         public static bool operator ==(Object a, Object b)
         {
@@ -233,8 +231,6 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class ScriptableObject : Object
@@ -268,8 +264,6 @@ namespace UnityEngine
         public int GetSiblingIndex() => _parent != null ? _parent.children.IndexOf(this) : 0;
 
         public void SetAsFirstSibling() { if (_parent == null) return; _parent.children.Remove(this); _parent.children.Insert(0, this); }
-
-        public void SetAsLastSibling() { if (_parent == null) return; _parent.children.Remove(this); _parent.children.Add(this); }
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
@@ -315,11 +309,8 @@ namespace UnityEngine
         }
 
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
 

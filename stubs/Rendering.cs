@@ -12,7 +12,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60;
-        public Color backgroundColor = Color.black;
+        public Color backgroundColor = new Color(0, 0, 0, 1);
         public RenderTexture targetTexture;
 
         public static Camera main => Engine.cameras.FirstOrDefault(c => !c.destroyed && c.isActiveAndEnabled && c.gameObject.tag == "MainCamera");
@@ -64,7 +64,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void Apply() { }
 
         public void ReadPixels(Rect source, int destX, int destY)
@@ -241,8 +240,9 @@ namespace UnityEngine
         static System.Random rng = new System.Random(1);
         public static void InitState(int seed) { rng = new System.Random(seed); }
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
-        public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
-        public static float value => (float)rng.NextDouble();
+        /// <summary>Both bounds inclusive, as in Unity.</summary>
+        public static float Range(float min, float max) => min + value * (max - min);
+        public static float value => rng.Next(0, (1 << 24) + 1) / (float)(1 << 24);
 
         public static Vector2 insideUnitCircle
         {
