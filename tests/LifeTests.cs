@@ -175,7 +175,7 @@ public class LifeTests : World
         hunter.DoKill();
         Host.Run(0.5f);
         Assert.False(meat.isCarried);
-        Assert.Null(meat.transform.parent == hunter.carryObjectParent ? meat : null);
+        Assert.NotSame(hunter.carryObjectParent, meat.transform.parent);
         Assert.True(stockage.isFree);
     }
 
