@@ -35,10 +35,10 @@ namespace UnityEngine
 
         public override string ToString() => name;
 
-        public static T Instantiate<T>(T original) where T : Object => Serializer.Instantiate(original, null, false, default, default, true);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Serializer.Instantiate(original, parent, false, default, default, false);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Serializer.Instantiate(original, null, true, position, rotation, true);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Serializer.Instantiate(original, parent, true, position, rotation, true);
+        public static T Instantiate<T>(T original) where T : Object => Serializer.Instantiate(original, null, false, default, default);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Serializer.Instantiate(original, parent, false, default, default);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Serializer.Instantiate(original, null, true, position, rotation);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Serializer.Instantiate(original, parent, true, position, rotation);
 
         /// <summary>Takes effect at the end of the frame.</summary>
         public static void Destroy(Object obj)

@@ -120,7 +120,7 @@ namespace UnityEngine
                 f.SetValue(dst, Clone(f.GetValue(src), f.FieldType, map, depth));
         }
 
-        public static T Instantiate<T>(T original, Transform parent, bool setPose, Vector3 position, Quaternion rotation, bool worldSpace) where T : Object
+        public static T Instantiate<T>(T original, Transform parent, bool setPose, Vector3 position, Quaternion rotation) where T : Object
         {
             if (original is null || original.destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is ScriptableObject so)
@@ -154,11 +154,6 @@ namespace UnityEngine
             {
                 clone.transform.position = position;
                 clone.transform.rotation = rotation;
-            }
-            else if (parent != null && worldSpace)
-            {
-                clone.transform.position = source.transform.position;
-                clone.transform.rotation = source.transform.rotation;
             }
             if (clone.IsLive && clone.activeInHierarchy) Engine.AwakenHierarchy(new[] { clone });
             return (T)mapping[original];
