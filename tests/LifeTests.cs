@@ -24,7 +24,7 @@ public class LifeTests : World
         Assert.All(All(eEntityType.wolf), w => Assert.Equal(eEntityGender.nothing, w.stat.gender));
         Assert.All(All(eEntityType.wolf), w => Assert.Equal("", w.stat.myName));
         Assert.All(All(eEntityType.wolf), w => Assert.Equal(1, w.pumpkinObjectParent.childCount));
-        var hunter = All(eEntityType.human).First(h => h.stat.job == eEntityJob.hunter);
+        var hunter = Worker(eEntityJob.hunter);
         Assert.True(hunter.stat.entityCarried.isCarried);
         Assert.NotSame(Assets.entities["MeatRabbit"], hunter.stat.entityCarried);
     }
@@ -163,7 +163,7 @@ public class LifeTests : World
         Assert.Equal(berries + 1, All(eEntityType.berry).Length);
         Assert.Single(All(eEntityType.meatWolf));
 
-        var hunter = All(eEntityType.human).First(h => h.stat.job == eEntityJob.hunter);
+        var hunter = Worker(eEntityJob.hunter);
         var meat = Place("MeatRabbit", 0, 0);
         Only();
         hunter.DoCarryEntity(meat);

@@ -37,6 +37,8 @@ public abstract class World
 
     protected static Entity[] All(eEntityType type) => EntityManager.Instance.GetEntityWithSpecificType(type).ToArray();
 
+    protected static Entity Worker(eEntityJob job) => All(eEntityType.human).First(h => h.stat.job == job);
+
     protected static Entity Place(string prefab, float x, float z)
     {
         var e = EntityManager.Instance.SpawnNewEntity(Assets.entities[prefab], new Vector3(x, 0, z), Quaternion.identity);

@@ -9,7 +9,7 @@ public class WorldTests : World
     public void WorkersCarryTheirGoodsToTheNearestFreeStockage()
     {
         StartLevel();
-        var lumberjack = All(eEntityType.human).First(h => h.stat.job == eEntityJob.lumberjack);
+        var lumberjack = Worker(eEntityJob.lumberjack);
         var wood = Place("Wood", lumberjack.transform.position.x + 1, lumberjack.transform.position.z);
         Only(lumberjack);
         Assert.Contains(wood, lumberjack.stat.jobEntityToStock);
@@ -23,7 +23,7 @@ public class WorldTests : World
         Assert.Equal(nearest.transform.position.x, wood.transform.position.x, 2);
 
         // Goods picked from a stockage free it.
-        var other = All(eEntityType.human).First(h => h.stat.job == eEntityJob.hunter);
+        var other = Worker(eEntityJob.hunter);
         other.DoCarryEntity(wood);
         Assert.True(nearest.isFree);
         Assert.Null(wood.myStockage);
@@ -34,7 +34,7 @@ public class WorldTests : World
     {
         StartLevel();
         foreach (var s in Village.Instance.stockages) s.isFree = false;
-        var gatherer = All(eEntityType.human).First(h => h.stat.job == eEntityJob.gatherer);
+        var gatherer = Worker(eEntityJob.gatherer);
         var berry = Place("Berry", 0, 0);
         Only(gatherer);
         gatherer.DoCarryEntity(berry);
@@ -70,7 +70,7 @@ public class WorldTests : World
         Assert.Contains(meat, manager.entitiesByMeatFood);
         Assert.Contains(berry, manager.entitiesByVegetalFood);
 
-        var hunter = All(eEntityType.human).First(h => h.stat.job == eEntityJob.hunter);
+        var hunter = Worker(eEntityJob.hunter);
         var rabbit = Place("Rabbit", 2, 2);
         Assert.Contains(rabbit, hunter.stat.jobEntityToFight);
         Assert.Contains(meat, hunter.stat.jobEntityToStock);
@@ -224,7 +224,7 @@ public class WorldTests : World
     public void AFighterKillingItsTargetPrintsTheLog()
     {
         StartLevel();
-        var hunter = All(eEntityType.human).First(h => h.stat.job == eEntityJob.hunter);
+        var hunter = Worker(eEntityJob.hunter);
         var rabbit = Place("Rabbit", hunter.transform.position.x + 0.5f, hunter.transform.position.z);
         Only(hunter);
         rabbit.heathCurrent = 1;
