@@ -12,6 +12,8 @@ public class LifeTests : World
         Assets.entities["Hunter"].entityStatSetup.entityStat.entityCarried = Assets.entities["MeatRabbit"];
         Assets.entities["Wolf"].entityStatSetup.entityStat.isScaryForAll = true;
         StartLevel();
+        // Enough humans that an empty entry of the name lists would be drawn.
+        for (int i = 0; i < 15; i++) Place("Hunter", i - 5, 2);
         var names = System.IO.File.ReadAllLines(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources/NameList/human_0.txt"))
             .Concat(System.IO.File.ReadAllLines(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources/NameList/human_1.txt")));
         foreach (var human in All(eEntityType.human))
