@@ -151,12 +151,35 @@ public class PoolManager : MonoBehaviour
     #endregion
 
     #region Tools
-    public Transform SpawnLumberjackTool(Transform parent) { return Spawn(lumberjackToolPrefab, parent, Vector3.zero, false); }
-    public Transform SpawnHunterTool(Transform parent) { return Spawn(hunterToolPrefab, parent, Vector3.zero, false); }
-    public Transform SpawnGathererTool(Transform parent) { return Spawn(gathererToolPrefab, parent, Vector3.zero, false); }
-    public Transform SpawnBouquetTool(Transform parent) { return Spawn(bouquetToolPrefab, parent, Vector3.zero, false); }
-    public Transform SpawnFadedBouquetTool(Transform parent) { return Spawn(fadedBouquetToolPrefab, parent, Vector3.zero, false); }
-    public Transform SpawnPumpkin(Transform parent) { return Spawn(pumpkinPrefab, parent, Vector3.zero, false); }
+    public Transform SpawnLumberjackTool(Transform parent)
+    {
+        return Spawn(lumberjackToolPrefab, parent, Vector3.zero, false);
+    }
+
+    public Transform SpawnHunterTool(Transform parent)
+    {
+        return Spawn(hunterToolPrefab, parent, Vector3.zero, false);
+    }
+
+    public Transform SpawnGathererTool(Transform parent)
+    {
+        return Spawn(gathererToolPrefab, parent, Vector3.zero, false);
+    }
+
+    public Transform SpawnBouquetTool(Transform parent)
+    {
+        return Spawn(bouquetToolPrefab, parent, Vector3.zero, false);
+    }
+
+    public Transform SpawnFadedBouquetTool(Transform parent)
+    {
+        return Spawn(fadedBouquetToolPrefab, parent, Vector3.zero, false);
+    }
+
+    public Transform SpawnPumpkin(Transform parent)
+    {
+        return Spawn(pumpkinPrefab, parent, Vector3.zero, false);
+    }
     #endregion
 
     #region Particles
@@ -175,20 +198,49 @@ public class PoolManager : MonoBehaviour
         return Spawn(selectionParticlePrefab, parent, position, true, scale).GetComponent<ParticleSystem>();
     }
 
-    public Transform SpawnNewRuleAppliedParticle(Vector3 position, float scale) { return Spawn(newRuleAppliedParticlePrefab, transform, position, true, scale); }
-    public Transform SpawnLayParticle(Vector3 position) { return Spawn(layParticlePrefab, transform, position); }
-    public Transform SpawnDeathParticle(Vector3 position) { return Spawn(deathParticlePrefab, transform, position); }
+    public Transform SpawnNewRuleAppliedParticle(Vector3 position, float scale)
+    {
+        return Spawn(newRuleAppliedParticlePrefab, transform, position, true, scale);
+    }
 
-    public Transform SpawnHungryParticle(Transform parent, Vector3 localPosition) { return Spawn(hungryParticlePrefab, parent, localPosition, false); }
+    public Transform SpawnLayParticle(Vector3 position)
+    {
+        return Spawn(layParticlePrefab, transform, position);
+    }
+
+    public Transform SpawnDeathParticle(Vector3 position)
+    {
+        return Spawn(deathParticlePrefab, transform, position);
+    }
+
+    public Transform SpawnHungryParticle(Transform parent, Vector3 localPosition)
+    {
+        return Spawn(hungryParticlePrefab, parent, localPosition, false);
+    }
 
     public ParticleSystem SpawnVeryHungryParticle(Transform parent, Vector3 localPosition)
     {
         return Spawn(veryHungryParticlePrefab, parent, localPosition, false).GetComponent<ParticleSystem>();
     }
 
-    public Transform SpawnLoveParticle(Transform parent, Vector3 localPosition) { return Spawn(loveParticlePrefab, parent, localPosition, false); }
-    public Transform SpawnFleeParticle(Transform parent) { return Spawn(fleeParticlePrefab, parent, Vector3.zero, false); }
-    public Transform SpawnScaredParticle(Transform parent) { return Spawn(scaredParticlePrefab, parent, Vector3.zero, false); }
-    public Transform SpawnCheerParticle(Transform parent) { return Spawn(cheerParticlePrefab, parent, Vector3.zero, false); }
+    public Transform SpawnLoveParticle(Transform parent, Vector3 localPosition)
+    {
+        return Spawn(loveParticlePrefab, parent, localPosition, false);
+    }
+
+    public Transform SpawnFleeParticle(Transform parent)
+    {
+        return Spawn(fleeParticlePrefab, parent, Vector3.zero, false);
+    }
+
+    public Transform SpawnScaredParticle(Transform parent)
+    {
+        return Spawn(scaredParticlePrefab, parent, Vector3.zero, false);
+    }
+
+    public Transform SpawnCheerParticle(Transform parent)
+    {
+        return Spawn(cheerParticlePrefab, parent, Vector3.zero, false);
+    }
     #endregion
 }

@@ -11,9 +11,8 @@ namespace DG.Tweening
     public delegate void TweenCallback();
     public enum Ease { Linear, InOutQuart, InOutElastic, OutBack }
     public enum LoopType { Restart, Yoyo }
-    public enum UpdateType { Normal, Late, Fixed }
-    public enum AxisConstraint { None = 0, X = 2, Y = 4, Z = 8 }
-    public enum RotateMode { Fast }
+    public enum UpdateType { Late }
+    public enum AxisConstraint { None = 0, Y = 4 }
 
     public abstract class Tween
     {
@@ -160,7 +159,7 @@ namespace DG.Tweening
         public static Tweener<float> DOLocalMoveY(this Transform t, float endValue, float duration, bool snapping = false) => F(t, () => t.localPosition.y, v => t.localPosition = new Vector3(t.localPosition.x, v, t.localPosition.z), endValue, duration);
         public static Tweener<float> DOScale(this Transform t, float endValue, float duration) => F(t, () => t.localScale.x, v => t.localScale = Vector3.one * v, endValue, duration);
 
-        public static Tweener<Quaternion> DOLocalRotate(this Transform t, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+        public static Tweener<Quaternion> DOLocalRotate(this Transform t, Vector3 endValue, float duration)
             => new Tweener<Quaternion>(t, () => t.localRotation, v => t.localRotation = v, Quaternion.Euler(endValue), duration, Quaternion.Slerp, (a, b) => a * b);
 
         public static Tweener<Quaternion> DORotateQuaternion(this Transform t, Quaternion endValue, float duration)
@@ -186,6 +185,5 @@ namespace DG.Tweening
 
         /// <summary>Kills the target's tweens without completing them.</summary>
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target);
-        public static int DOKill(this Material target, bool complete = false) => DOTween.Kill(target);
     }
 }

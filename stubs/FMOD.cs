@@ -15,7 +15,7 @@ namespace FMOD
 
 namespace FMOD.Studio
 {
-    public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
+    public enum STOP_MODE { ALLOWFADEOUT }
 
     public class EventInstance
     {

@@ -46,7 +46,7 @@ namespace UnityEngine
         internal Color[] pixels;
     }
 
-    public enum TextureFormat { RGBA32 = 4, RGB24 = 3, ARGB32 = 5 }
+    public enum TextureFormat { RGBA32 = 4 }
 
     public class RenderTexture : Texture
     {
@@ -140,7 +140,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         Material _material;
         public Material material { get => _material ??= new Material(); set => _material = value; }
     }
@@ -346,7 +345,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<Action> listeners = new List<Action>();
         public void AddListener(Action call) => listeners.Add(call);
-        public void RemoveListener(Action call) => listeners.Remove(call);
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
 }

@@ -77,7 +77,6 @@ public class MenuTests : World
         Assert.Equal(1, LevelManager.Instance.lastLevelSelected);
         Assert.True(menu.levelSelectRightButton.interactable);
         Assert.Equal("Island 2", menu.levelTitleTMP.text);
-        Assert.Equal(new Sprite("x").GetType(), menu.levelImage.sprite.GetType());
         Assert.Equal("IslandImage2", menu.levelImage.sprite.name);
         Assert.False(menu.playLevelButton.interactable);
         Assert.True(menu.completeMark.activeSelf);
