@@ -254,8 +254,6 @@ public class Assets
         var card = Child(uiCardPrefab, "Card");
         card.AddComponent<LayoutElement>();
         var cardUI = card.AddComponent<CardUI>();
-        // The return flight lasts distance x aspect x moveSpeed seconds; the hand is laid out in pixels.
-        cardUI.moveSpeed = 0.002f;
         cardUI.cardNameField = Text<TextMeshProUGUI>(card, "CardName");
         cardUI.cardBackground = Image(card, "Background");
         cardUI.cardIcon = Image(card, "Icon");

@@ -123,7 +123,7 @@ public class CameraController : MonoBehaviour
         zoomRatioDistance = initialZoomRatio;
 
         camTransform.localPosition = (Vector3.up * (minHeightDistanceZoom + maxHeightDistanceZoom * zoomRatio))
-                                    + (Vector3.forward * (minForwardDistanceZoom + maxForwardDistanceZoom * zoomRatio) * forwardZoomCurve.Evaluate(zoomRatio));
+                                    + (Vector3.forward * (minForwardDistanceZoom + maxForwardDistanceZoom * forwardZoomCurve.Evaluate(zoomRatio)));
     }
     
     void Update()
@@ -224,11 +224,11 @@ public class CameraController : MonoBehaviour
         {
             // Euler x above 180 means pitching upward. The limit is 325 when the curve gives 1 and
             // 340 when it gives 0.
-            rotationX = 0;
+            rotationY = 0;
             transform.eulerAngles = new Vector3(Mathf.Lerp(325f, 340f, (1f-forwardZoomCurve.Evaluate(zoomRatio))), transform.eulerAngles.y, transform.eulerAngles.z);
         } else if(transform.eulerAngles.x >= 40 && transform.eulerAngles.x < 180)
         {
-            rotationX = 0;
+            rotationY = 0;
             transform.eulerAngles = new Vector3(40, transform.eulerAngles.y, transform.eulerAngles.z);
         }
 

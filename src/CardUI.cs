@@ -154,8 +154,8 @@ public class CardUI : MonoBehaviour
 
         isDragged = false;
         DeckManager.instance.cardHeld = null;
-        // Return time grows with distance and aspect ratio; moveSpeed scales it further.
-        var duration = Vector3.Distance(transform.position, anchor.transform.position) * Screen.width / Screen.height;
+        // Return time grows with the distance in screen heights; moveSpeed scales it further.
+        var duration = Vector3.Distance(transform.position, anchor.transform.position) / Screen.height;
         transform.DOKill();
         // isReturnPosition clears only when the move completes, which unblocks hover and Update.
         transform.DOMove(anchor.transform.position - Vector3.up * positionTargetY, duration * moveSpeed).SetUpdate(UpdateType.Late, true).OnComplete(() => isReturnPosition = false);

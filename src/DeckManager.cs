@@ -85,7 +85,7 @@ public class DeckManager : MonoBehaviour
 
                 for (int i = 0; i < subjectCardsInHand.Count; i++)
                 {
-                    if (subjectCardsInHand[i].cardName == card.name)
+                    if (subjectCardsInHand[i].cardName == card.cardName)
                     {
                         numberOfThisCardInHand++;
                     }
@@ -105,7 +105,8 @@ public class DeckManager : MonoBehaviour
 
     private void GetVerbsCardInDeck()
     {
-        // Each verb card is added numberOfPossibleDraw times, and the pile is then shuffled.
+        // Each verb card is added numberOfPossibleDraw times, minus the copies already in hand, and
+        // the pile is then shuffled.
         verbCardsInDeck = new List<VerbCard>();
 
         foreach (Card card in cardsInDeck.Keys)
@@ -118,13 +119,15 @@ public class DeckManager : MonoBehaviour
 
                 int numberOfThisCardInHand = 0;
 
-                for (int i = 0; i < subjectCardsInHand.Count; i++)
+                for (int i = 0; i < verbCardsInHand.Count; i++)
                 {
-                    if (subjectCardsInHand[i].cardName == card.name)
+                    if (verbCardsInHand[i].cardName == card.cardName)
                     {
                         numberOfThisCardInHand++;
                     }
                 }
+
+                numberOfDraw -= numberOfThisCardInHand;
 
                 for (int i = 0; i < numberOfDraw; i++)
                 {

@@ -472,7 +472,7 @@ public class Entity : MonoBehaviour
                     }
                 }
 
-                if(stat.job == lastJob && (stat.job != eEntityJob.superPredator || stat.job != eEntityJob.herbivore || stat.job != eEntityJob.omnivore))
+                if(stat.job == lastJob && stat.job != eEntityJob.superPredator && stat.job != eEntityJob.herbivore && stat.job != eEntityJob.omnivore)
                 {
                     if (stat.alimentation == eEntityAlimentation.carnivorous && lastJob == eEntityJob.predator)
                         stat.job = eEntityJob.superPredator;
@@ -1322,7 +1322,7 @@ public class Entity : MonoBehaviour
             }
         }
 
-        return Physics.RaycastAll(transform.position + Vector3.up, Vector3.down, 2f, (1 << 8) | 1)[0].collider.GetComponent<Ground>();
+        return Physics.RaycastAll(transform.position + Vector3.up, Vector3.down, 2f, 1 << 8)[0].collider.GetComponent<Ground>();
     }
 
     private Ground GetNearGroundTargetFromPosition(Vector3 position)
@@ -1341,7 +1341,7 @@ public class Entity : MonoBehaviour
             }
         }
 
-        return Physics.RaycastAll(transform.position + Vector3.up, Vector3.down, 2f, (1 << 8) | 1)[0].collider.GetComponent<Ground>();
+        return Physics.RaycastAll(transform.position + Vector3.up, Vector3.down, 2f, 1 << 8)[0].collider.GetComponent<Ground>();
     }
 
     /// <summary>
@@ -1578,9 +1578,9 @@ public class Entity : MonoBehaviour
         // keeps running until it destroys the object itself.
         modelParent.gameObject.SetActive(false);
         StartCoroutine(DropAllStuff());
-        // The stockage is released here only when nothing is spawned on death; when a death spawn
-        // exists, TransmissionDataToEntity hands the stockage slot to the spawned entity instead.
-        if (myStockage != null && stat.spawnedEntityOnDeath == null && stat.spawnedEntityOnDeathBurned == null)
+        // The stockage is released here unless a death spawn takes it over: when the spawn chosen by
+        // onFire exists and data is transmitted, TransmissionDataToEntity hands it the slot instead.
+        if (myStockage != null && !(stat.transmissionDataToSpawnedEntityOnDeath && (stat.onFire ? stat.spawnedEntityOnDeathBurned : stat.spawnedEntityOnDeath) != null))
         {
             myStockage.isFree = true;
             myStockage.entityOnMe = null;
@@ -1604,22 +1604,19 @@ public class Entity : MonoBehaviour
         }
         else if(stat.onFire && stat.spawnedEntityOnDeathBurned != null)
         {
-            DropObjectOnGround(stat.spawnedEntityOnDeathBurned, true);
-            stat.spawnedEntityOnDeathBurned.stat.onFire = true;
+            DropObjectOnGround(stat.spawnedEntityOnDeathBurned, true).stat.onFire = true;
             yield return null;
         }
         
         if (stat.entityCarried != null)
         {
-            DropObjectOnGround(stat.entityCarried);
-            stat.entityCarried.stat.onFire = stat.onFire;
+            DropObjectOnGround(stat.entityCarried).stat.onFire = stat.onFire;
             yield return null;
         }
 
         for (int i = 0; i < stat.entitiesDroppedOnDeath.Count; i++)
         {
-            DropObjectOnGround(stat.entitiesDroppedOnDeath[i]);
-            stat.entitiesDroppedOnDeath[i].stat.onFire = stat.onFire;
+            DropObjectOnGround(stat.entitiesDroppedOnDeath[i]).stat.onFire = stat.onFire;
             yield return null;
         }
 
@@ -1635,14 +1632,14 @@ public class Entity : MonoBehaviour
 
     /// <summary>
     /// Places an entity on the ground next to this one. An inactive (template) entity is first
-    /// replaced by a freshly spawned instance of its subtype, so callers must not rely on the
-    /// argument reference afterwards.
+    /// replaced by a freshly spawned instance of its subtype, so callers use the returned entity
+    /// rather than the argument reference afterwards.
     /// </summary>
-    private void DropObjectOnGround(Entity entityToDrop, bool transmissionData = false, bool isLay = false)
+    private Entity DropObjectOnGround(Entity entityToDrop, bool transmissionData = false, bool isLay = false)
     {
         if (entityToDrop == null)
         {
-            return;
+            return entityToDrop;
         }
 
         // Clearing the carried slot first keeps stat.entityCarried from pointing at an entity that
@@ -1721,7 +1718,7 @@ public class Entity : MonoBehaviour
                 if(!_dropApplyed)
                 {
                     Destroy(entityToDrop.gameObject);
-                    return;
+                    return entityToDrop;
                 }
             }
         }
@@ -1742,6 +1739,7 @@ public class Entity : MonoBehaviour
         {
             entityToDrop.DoLaySpawnEffect();
         }
+        return entityToDrop;
     }
 
     /// <summary>

@@ -125,7 +125,7 @@ public class EntityManager : MonoBehaviour
                     {
                         AddEntityToFightList(hunter, entity);
                     }
-                    else if (hunter.stat.job == eEntityJob.superPredator)
+                    else if (hunter.stat.job == eEntityJob.superPredator || hunter.stat.job == eEntityJob.omnivore)
                     {
                         AddEntityToFightList(hunter, entity);
                     }
@@ -152,7 +152,7 @@ public class EntityManager : MonoBehaviour
                     {
                         AddEntityToFightList(hunter, entity);
                     }
-                    else if (hunter.stat.job == eEntityJob.superPredator)
+                    else if (hunter.stat.job == eEntityJob.superPredator || hunter.stat.job == eEntityJob.omnivore)
                     {
                         AddEntityToFightList(hunter, entity);
                     }
@@ -174,7 +174,7 @@ public class EntityManager : MonoBehaviour
                     {
                         AddEntityToFightList(hunter, entity);
                     }
-                    else if (hunter.stat.job == eEntityJob.superPredator)
+                    else if (hunter.stat.job == eEntityJob.superPredator || hunter.stat.job == eEntityJob.omnivore)
                     {
                         AddEntityToFightList(hunter, entity);
                     }
@@ -196,7 +196,7 @@ public class EntityManager : MonoBehaviour
                     {
                         AddEntityToFightList(gatherer, entity);
                     }
-                    else if (gatherer.stat.job == eEntityJob.herbivore)
+                    else if (gatherer.stat.job == eEntityJob.herbivore || gatherer.stat.job == eEntityJob.omnivore || gatherer.stat.job == eEntityJob.superPredator)
                     {
                         AddEntityToFightList(gatherer, entity);
                     }
@@ -299,7 +299,7 @@ public class EntityManager : MonoBehaviour
                     {
                         AddEntityToFightList(entity, possibleEntity);
                     }
-                    else if (possibleEntity.stat.subType == eEntityType.meatRabbit && !entity.stat.jobEntityToStock.Contains(possibleEntity))
+                    else if ((possibleEntity.stat.subType == eEntityType.meatRabbit || possibleEntity.stat.subType == eEntityType.meatChicken || possibleEntity.stat.subType == eEntityType.meatWolf || possibleEntity.stat.subType == eEntityType.meatBear) && !entity.stat.jobEntityToStock.Contains(possibleEntity))
                     {
                         AddEntityToStockList(entity, possibleEntity);
                     }
@@ -662,21 +662,22 @@ public class EntityManager : MonoBehaviour
 
         // Joins the first group that has any member within TreeDistanceGroup; merging with other
         // nearby groups happens in the sort loop below.
+        bool joinedGroup = false;
         foreach (EntityGroup group in treeGroupList)
         {
-            for (int j = 0; j < group.entities.Count; j++)
+            for (int j = 0; j < group.entities.Count && !joinedGroup; j++)
             {
                 if (Vector3.Distance(group.entities[j].transform.position, entity.transform.position) <= GameManager.Instance.globalParameter.TreeDistanceGroup)
                 {
                     group.entities.Add(entity);
-                    return;
+                    joinedGroup = true;
                 }
             }
         }
 
         // If forceID is already taken, for example by the first regrouped tree, the tree gets a
         // fresh ID, so group IDs stay unique.
-        if (forceID != -1)
+        if (!joinedGroup && forceID != -1)
         {
             bool idAlreadyUsed = false;
             foreach (EntityGroup group in treeGroupList)
@@ -692,7 +693,7 @@ public class EntityManager : MonoBehaviour
             if (!idAlreadyUsed)
                 treeGroupList.Add(new EntityGroup(forceID, new List<Entity>() { entity }));
         }
-        else
+        else if (!joinedGroup)
         {
             treeGroupList.Add(new EntityGroup(newID, new List<Entity>() { entity }));
             newID += 1;

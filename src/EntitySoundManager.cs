@@ -52,8 +52,7 @@ public class EntitySoundManager : MonoBehaviour
     private void Awake()
     {
         cheers = RuntimeManager.CreateInstance(cheersEvent);
-        // The position is set once here, so if the entity moves afterwards the 3D sound stays
-        // where the entity started.
+        // The position is set here, then kept on the entity each Update as it moves.
         cheers.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
 
         insult = RuntimeManager.CreateInstance(insultEvent);
@@ -83,6 +82,36 @@ public class EntitySoundManager : MonoBehaviour
         insult.setParameterByName("entity_type_index", entityTypeIndex);
         talk.setParameterByName("entity_type_index", entityTypeIndex);
         panic.setParameterByName("entity_type_index", entityTypeIndex);
+    }
+
+    private void Update()
+    {
+        cheers.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
+        insult.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
+        talk.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
+        panic.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
+        eat.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
+        walk.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
+        fight.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
+        transformation.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
+    }
+
+    /// <summary>
+    /// The looping walk and talk sounds stop with the entity; every instance is released, and a
+    /// one-shot still playing finishes first.
+    /// </summary>
+    private void OnDestroy()
+    {
+        StopWalking();
+        StopTalking();
+        cheers.release();
+        insult.release();
+        talk.release();
+        panic.release();
+        eat.release();
+        walk.release();
+        fight.release();
+        transformation.release();
     }
 
     public void StartTalking()

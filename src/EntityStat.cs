@@ -72,7 +72,6 @@ public class EntityStat
     /// </summary>
     public EntityStat Copy()
     {
-        // heightWhoPauseTransformation is not set here, so the copy keeps its default value.
         return new EntityStat()
         {
             mainType = mainType,
@@ -105,6 +104,7 @@ public class EntityStat
             transformationTimer = transformationTimer,
             transformationEntityAferTimer = transformationEntityAferTimer,
             showTransformationCooldown = showTransformationCooldown,
+            heightWhoPauseTransformation = heightWhoPauseTransformation,
             canLay = canLay,
             entityToLay = entityToLay,
             isScaryForAll = isScaryForAll,

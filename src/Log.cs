@@ -34,10 +34,12 @@ public class Log : MonoBehaviour
     bool isOnDisable;
 
     /// <summary>
-    /// Fades in from transparent when the log is spawned.
+    /// Fades in from transparent each time the pool spawns the log, with its life restarted.
     /// </summary>
-    void Start()
+    void OnSpawned()
     {
+        timer = 0;
+        isOnDisable = false;
         group.alpha = 1;
         group.DOFade(0, .4f).From();
     }

@@ -52,6 +52,8 @@ public class MenuManager : MonoBehaviour
 
     private Transform mainCameraT;
 
+    private Tween removeIslandDelay;
+
     private void Awake()
     {
         // Opened directly without the boot scene: reload scene 0 so LoadingManager exists before
@@ -59,6 +61,8 @@ public class MenuManager : MonoBehaviour
         if (LoadingManager.Instance == null)
         {
             SceneManager.LoadScene(0);
+            // Start and LateUpdate must not run on the unset lists before the scene goes.
+            enabled = false;
             return;
         }
 
@@ -175,6 +179,8 @@ public class MenuManager : MonoBehaviour
 
     private void EnabledIslandLevel()
     {
+        // A pending hide from RemoveIslandNoLastSelected must not run while the islands are shown.
+        removeIslandDelay.Kill();
         for (int i = 0; i < islandLevelList.Count; i++)
         {
             if (i != LevelManager.Instance.lastLevelSelected)
@@ -214,7 +220,7 @@ public class MenuManager : MonoBehaviour
 
         // Waits for the 0.4s shrink tweens before hiding and repositioning; the true flag ignores
         // timeScale.
-        DOVirtual.DelayedCall(0.4f, () =>
+        removeIslandDelay = DOVirtual.DelayedCall(0.4f, () =>
         {
             SetOnlyActiveLastSelectedIsland();
         }, true);

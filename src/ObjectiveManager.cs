@@ -145,10 +145,11 @@ public class ObjectiveManager : MonoBehaviour
     private void ShowNextObjective(bool getUnscaleTime)
     {
         // Pausing game time during objective display
-        if (getUnscaleTime)
+        if (getUnscaleTime && !isOnNextObjectiveDisplay && currentStep > 0)
         {
             // Only saves the scale when called at runtime; on the first objective Start already
-            // saved it before forcing 0, and saving again would store 0.
+            // saved it before forcing 0, and during an announcement the scale is already 0, so
+            // saving then would store 0.
             lastScaleTime = Time.timeScale;
         }
         Time.timeScale = 0;

@@ -171,10 +171,10 @@ public class Rule : ScriptableObject
         if (targets.Length >= amount)
             return;
         
-        var newTargets = new List<Entity>(filter.GetEntities(constraints));
+        var newTargets = new List<Entity>(filter.GetEntities(constraints).Except(targets));
 
-        // Example: amount 5 with 3 live targets gives 2 missing; at most 2 of the shuffled
-        // candidates are tried, and AddDistinct skips any already present.
+        // Example: amount 5 with 3 live targets gives 2 missing; candidates already targeted are
+        // left out, so 2 of the shuffled new candidates are added.
         var missingTargets = amount - targets.Length;
         //on m√©lange puis on retire les entit√©s de la liste si il y en a trop
         if (newTargets.Count > amount)
@@ -299,7 +299,8 @@ public class Rule : ScriptableObject
                     break;
                 case VerbCard.VerbList.Eat:
                     // on former l'enitt√© √† mang√© qu'un type d'entit√© ( complement )
-                    subjectEntity.typeToEatForcedByRule = complementTargets[0].stat.subType;
+                    if (complementTargets.Length > 0)
+                        subjectEntity.typeToEatForcedByRule = complementTargets[0].stat.subType;
                     break;
                 case VerbCard.VerbList.Love:
                     subjectEntity.LoveWithEntity(complementTargets);
@@ -324,6 +325,8 @@ public class Rule : ScriptableObject
                     }
                     break;
                 case VerbCard.VerbList.Lay:
+                    if (complementTargets.Length == 0)
+                        break;
                     subjectEntity.stat.canLay = true;
                     subjectEntity.stat.entityToLay = EntityManager.Instance.SpawnNewEntity(complementTargets.GetRandomValue().stat.mainType , Vector3.zero, Quaternion.identity, null,false);
                     break;
@@ -402,13 +405,14 @@ public class Rule : ScriptableObject
     private void CreateDuplicate(Entity subjectEntity, bool dataTransmission)
     {
         // An entity already carrying this rule was transformed before, so periodic reapplication
-        // does not transform it again.
-        if (subjectEntity.referencedInRules.Contains(this))
+        // does not transform it again; with no complement entity there is nothing to become.
+        if (subjectEntity.referencedInRules.Contains(this) || complementTargets.Length == 0)
             return;
         
         var newEntity = subjectEntity.DoTransformOnEntity(complementTargets.GetRandomValue() , dataTransmission);
-        // Every rule that referenced the old entity is pointed at the replacement so later updates
-        // and limited-target counts follow it.
+        // Every rule that referenced the old entity, this one included, is pointed at the
+        // replacement so later updates and limited-target counts follow it.
+        subjectEntity.referencedInRules.AddDistinct(this);
         foreach (var rule in subjectEntity.referencedInRules.Where(rule => rule != null))
         {
             rule.subjectTargets.Replace(subjectEntity,newEntity);

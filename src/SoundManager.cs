@@ -116,7 +116,20 @@ public class SoundManager : MonoBehaviour
         cardPickup.start();
     }
 
+    /// <summary>
+    /// Music and ambiance fade out with the manager, and every instance is released.
+    /// </summary>
     private void OnDestroy()
     {
+        ambiance.stop(STOP_MODE.ALLOWFADEOUT);
+        mouseClick.release();
+        cardDrop.release();
+        cardPickup.release();
+        ambiance.release();
+        if (isMusicOn)
+        {
+            music.stop(STOP_MODE.ALLOWFADEOUT);
+            music.release();
+        }
     }
 }

@@ -186,4 +186,10 @@ namespace DG.Tweening
         /// <summary>Kills the target's tweens without completing them.</summary>
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target);
     }
+
+    public static class TweenExtensions
+    {
+        /// <summary>Kills the tween without completing it; a tween never made is ignored.</summary>
+        public static void Kill(this Tween t, bool complete = false) { if (t != null) t.killed = true; }
+    }
 }

@@ -1,5 +1,5 @@
 // Stand-in for FMOD for Unity (FMODUnity, FMOD.Studio, FMOD), the sound device: event instances
-// keep what they were told (path, playing, parameters) so a run can see it. No sound is made.
+// keep what they were told (path, playing, released, parameters) so a run can see it. No sound is made.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -20,7 +20,7 @@ namespace FMOD.Studio
     public class EventInstance
     {
         public readonly string path;
-        public bool playing;
+        public bool playing, released;
         public int startCount;
         public readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
         public ATTRIBUTES_3D attributes;
@@ -31,6 +31,7 @@ namespace FMOD.Studio
         public RESULT stop(STOP_MODE mode) { playing = false; return RESULT.OK; }
         public RESULT setParameterByName(string name, float value, bool ignoreSeekSpeed = false) { parameters[name] = value; return RESULT.OK; }
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes) { this.attributes = attributes; return RESULT.OK; }
+        public RESULT release() { released = true; return RESULT.OK; }
     }
 
     public class System

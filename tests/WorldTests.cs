@@ -104,10 +104,10 @@ public class WorldTests : World
         Assert.Equal(3, Spawners());
         Place("Tree", -2, 8);
         Place("Tree", -5, 8);
+        // A tree in range of two groups merges them.
         var bridge = Place("Tree", -3.5f, 8);
-        Assert.Equal(3, Groups());
+        Assert.Equal(2, Groups());
 
-        // Regrouping after a death merges the groups the bridge joins.
         lone.DoKill();
         Host.Run(0.3f);
         Assert.Equal(2, Groups());
