@@ -36,6 +36,13 @@ public class CardTests : World
         Assert.Contains(Hand(), c => c.card.cardName == "Love");
         Assert.Contains(Hand(), c => c.card.cardName.EndsWith("\nthe human"));
         Assert.Equal("Plant the forest! Trees: 6 of 8", objectives.UIObjectiveText.text);
+
+        // An objective met during the announcement still gives the time back after it.
+        Place("Tree", 0, 0);
+        Place("Tree", 2, 0);
+        Assert.Equal(2, objectives.currentStep);
+        Host.Run(4);
+        Assert.Equal(1, Time.timeScale);
     }
 
     [Fact]
@@ -84,16 +91,18 @@ public class CardTests : World
     }
 
     [Fact]
-    public void ARebuiltSubjectPileLeavesOutTheCopiesInHand()
+    public void ARebuiltPileLeavesOutTheCopiesInHand()
     {
         StartLevel();
         var deck = DeckManager.instance;
         deck.subjectCardsInDeck.Clear();
         deck.subjectCardsInHand.RemoveAt(0);
+        deck.verbCardsInDeck.Clear();
+        deck.verbCardsInHand.RemoveAt(0);
         deck.FillHand();
-        int inDeck(string n) => deck.subjectCardsInDeck.Count(c => c.cardName == n);
-        int inHand(string n) => deck.subjectCardsInHand.Count(c => c.cardName == n);
-        foreach (var name in new[] { "Wolves", "Rabbits", "Chickens", "Humans", "Trees", "Hunters" })
+        int inDeck(string n) => deck.subjectCardsInDeck.Count(c => c.cardName == n) + deck.verbCardsInDeck.Count(c => c.cardName == n);
+        int inHand(string n) => deck.subjectCardsInHand.Count(c => c.cardName == n) + deck.verbCardsInHand.Count(c => c.cardName == n);
+        foreach (var name in new[] { "Wolves", "Rabbits", "Chickens", "Humans", "Trees", "Hunters", "Eat", "Hunt", "Fear", "CanWalk", "Be" })
             Assert.Equal(2, inDeck(name) + inHand(name));
     }
 

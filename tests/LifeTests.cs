@@ -98,6 +98,16 @@ public class LifeTests : World
         Assert.True(Host.RunUntil(() => meat == null, 10));
         Assert.Equal(eEntityJob.predator, wolf.stat.job);
         Assert.Contains(All(eEntityType.rabbit)[0], wolf.stat.jobEntityToFight);
+
+        // A born herbivore at full hunger keeps its job and its lists.
+        Assets.entities["Rabbit"].entityStatSetup.entityStat.job = eEntityJob.herbivore;
+        var rabbit = Place("Rabbit", 0, 0);
+        Only(rabbit);
+        rabbit.hungerScore = 100;
+        Host.Step();
+        var fightList = rabbit.stat.jobEntityToFight;
+        Host.Step();
+        Assert.Same(fightList, rabbit.stat.jobEntityToFight);
     }
 
     [Fact]
@@ -164,6 +174,9 @@ public class LifeTests : World
         Assert.Equal(wood + 1, All(eEntityType.wood).Length);
         Assert.Equal(berries + 1, All(eEntityType.berry).Length);
         Assert.Single(All(eEntityType.meatWolf));
+        // The loot burns, not the shared template.
+        Assert.True(All(eEntityType.berry).Last().stat.onFire && All(eEntityType.meatWolf)[0].stat.onFire);
+        Assert.False(Assets.entities["Berry"].stat.onFire);
 
         var hunter = Worker(eEntityJob.hunter);
         var meat = Place("MeatRabbit", 0, 0);
@@ -172,10 +185,11 @@ public class LifeTests : World
         var stockage = Village.Instance.stockages[0];
         stockage.isFree = false;
         hunter.myStockage = stockage;
-        hunter.entityStatSetup.entityStat.spawnedEntityOnDeath = null;
-        hunter.stat.spawnedEntityOnDeath = null;
+        // A death spawn that takes no data over does not take the stockage either.
+        hunter.stat.spawnedEntityOnDeath = Assets.entities["Berry"];
         hunter.DoKill();
         Host.Run(0.5f);
+        Assert.False(hunter);
         Assert.False(meat.isCarried);
         Assert.NotSame(hunter.carryObjectParent, meat.transform.parent);
         Assert.True(stockage.isFree);

@@ -77,9 +77,12 @@ public class RuleTests : World
         StartLevel();
         var humans = All(eEntityType.human).Select(h => (h.stat.myName, h.stat.gender, h.stat.job)).OrderBy(x => x.myName).ThenBy(x => x.job).ToArray();
         int chickens = All(eEntityType.chicken).Length;
-        CreateRule("Humans", VerbCard.VerbList.Be, "Chickens");
+        var rule = CreateRule("Humans", VerbCard.VerbList.Be, "Chickens");
         Host.Step(2);
         Assert.Empty(All(eEntityType.human));
+        // The rule follows the new entities, so removing it resets them.
+        Assert.All(rule.targetedEntities, e => Assert.Equal(eEntityType.chicken, e.stat.subType));
+        Assert.All(rule.targetedEntities, e => Assert.True(e));
         var newChickens = All(eEntityType.chicken).Where(c => c.stat.myName != "").Select(c => (c.stat.myName, c.stat.gender, c.stat.job)).OrderBy(x => x.myName).ThenBy(x => x.job).ToArray();
         Assert.Equal(chickens + humans.Length, All(eEntityType.chicken).Length);
         Assert.Equal(humans, newChickens);
@@ -158,6 +161,11 @@ public class RuleTests : World
         Assert.All(humans, h => Assert.Equal(chickens, h.loverEntities.ToArray()));
         Host.Run(1);
         Assert.Contains(humans, h => h.currentAction == eEntityAction.followLoverEntity);
+
+        // A complement that matches no one leaves the subjects as they are.
+        foreach (var c in All(eEntityType.chicken)) Kill(c);
+        CreateRule("Rabbits", VerbCard.VerbList.Eat, "Chickens");
+        Assert.All(All(eEntityType.rabbit), r => Assert.Equal(eEntityType.something, r.typeToEatForcedByRule));
     }
 
     [Fact]
@@ -172,6 +180,14 @@ public class RuleTests : World
         Assert.DoesNotContain(All(eEntityType.rabbit), r => r.stat.canTalk);
         Host.Run(5.1f);
         Assert.Single(All(eEntityType.rabbit), r => r.stat.canTalk);
+
+        // A newcomer tops up a rule whose other candidates are all its targets already.
+        Assets.subjectCards["A Rabbit"].targetAmount = All(eEntityType.rabbit).Length;
+        var every = CreateRule("A Rabbit", VerbCard.VerbList.CanWalk);
+        Kill(every.subjectTargets[0]);
+        var newcomer = Place("Rabbit", 0, 0);
+        Host.Run(5.1f);
+        Assert.Contains(newcomer, every.subjectTargets);
     }
 
     [Fact]

@@ -184,8 +184,23 @@ public class ViewTests : World
         Assert.Equal((float)eEntityType.rabbit, own.Last(i => i.path == "event:/Entity/Panic").parameters["entity_type_index"]);
         Assert.True(Host.RunUntil(() => walk.playing, 3));
         Assert.True(Host.RunUntil(() => !walk.playing, 10));
+        // The sounds follow the rabbit.
+        Assert.NotEqual(0, rabbit.transform.position.x);
+        Assert.Equal(rabbit.transform.position.x, walk.attributes.position.x, 3);
+        Assert.Equal(rabbit.transform.position.z, walk.attributes.position.z, 3);
         rabbit.ScaredBy(All(eEntityType.wolf)[0]);
         Assert.True(own.Last(i => i.path == "event:/Entity/Panic").playing);
+
+        // Destroyed entities and managers release their sounds, and the music and ambiance stop.
+        var mine = own.Skip(own.Count - 8).ToList();
+        rabbit.DoKill();
+        Host.Run(0.5f);
+        Assert.All(mine, i => Assert.True(i.released));
+        Assert.False(walk.playing);
+        UnityEngine.Object.Destroy(sound.gameObject);
+        Host.Step();
+        Assert.False(Event("event:/Ambiance").playing || Event("event:/Music").playing);
+        Assert.True(Event("event:/Ambiance").released && Event("event:/Music").released && Event("event:/UI/Click").released);
     }
 
     [Fact]

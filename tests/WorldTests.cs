@@ -74,10 +74,20 @@ public class WorldTests : World
         var rabbit = Place("Rabbit", 2, 2);
         Assert.Contains(rabbit, hunter.stat.jobEntityToFight);
         Assert.Contains(meat, hunter.stat.jobEntityToStock);
+        var omnivore = All(eEntityType.wolf)[1];
+        omnivore.stat.job = eEntityJob.omnivore;
+        var superPredator = Place("Wolf", 4, 4);
+        superPredator.stat.job = eEntityJob.superPredator;
+        var bush = Place("BushBerry", 6, 2);
+        var chickenMeat = Place("MeatChicken", 5, 2);
         var newHunter = Place("Hunter", 3, 3);
         Assert.Superset(All(eEntityType.rabbit).ToHashSet(), newHunter.stat.jobEntityToFight.ToHashSet());
+        Assert.Contains(chickenMeat, newHunter.stat.jobEntityToStock);
         var wolf = All(eEntityType.wolf)[0];
         Assert.Contains(newHunter, wolf.stat.jobEntityToFight);
+        Assert.Contains(newHunter, omnivore.stat.jobEntityToFight);
+        Assert.Contains(bush, omnivore.stat.jobEntityToFight);
+        Assert.Contains(bush, superPredator.stat.jobEntityToFight);
 
         Only();
         rabbit.DoKill();
@@ -214,6 +224,16 @@ public class WorldTests : World
         Assert.False(first.gameObject.activeSelf);
         Host.Run(0.3f);
         Assert.Equal(logs.transform.position.y - step / 2, logs.logList[0].transform.position.y, 2);
+
+        // The pool hands the removed log out again, shown and timed afresh.
+        first.lifeDuration = 30;
+        logs.PrintLog(LogType.Fight, human, wolf);
+        Assert.Same(first, logs.logList.Last());
+        Host.Run(0.5f);
+        Assert.Equal(1, first.group.alpha);
+        first.lifeDuration = 0;
+        Host.Run(0.5f);
+        Assert.DoesNotContain(first, logs.logList);
 
         logs.isEnabled = false;
         logs.PrintLog(LogType.Fight, human, wolf);
