@@ -86,14 +86,15 @@ public class EntitySoundManager : MonoBehaviour
 
     private void Update()
     {
-        cheers.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
-        insult.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
-        talk.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
-        panic.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
-        eat.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
-        walk.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
-        fight.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
-        transformation.set3DAttributes(RuntimeUtils.To3DAttributes(transform));
+        var attributes = RuntimeUtils.To3DAttributes(transform);
+        cheers.set3DAttributes(attributes);
+        insult.set3DAttributes(attributes);
+        talk.set3DAttributes(attributes);
+        panic.set3DAttributes(attributes);
+        eat.set3DAttributes(attributes);
+        walk.set3DAttributes(attributes);
+        fight.set3DAttributes(attributes);
+        transformation.set3DAttributes(attributes);
     }
 
     /// <summary>
