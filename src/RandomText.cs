@@ -29,10 +29,10 @@ public class RandomText : MonoBehaviour
 
     private void GetWords()
     {
-        TextAsset file = Resources.Load<TextAsset>("CSV/article");
-        TextAsset file2 = Resources.Load<TextAsset>("CSV/noun");
-        TextAsset file3 = Resources.Load<TextAsset>("CSV/subjective");
-        TextAsset file5 = Resources.Load<TextAsset>("CSV/verb");
+        TextAsset articleFile = Resources.Load<TextAsset>("CSV/article");
+        TextAsset nounFile = Resources.Load<TextAsset>("CSV/noun");
+        TextAsset subjectiveFile = Resources.Load<TextAsset>("CSV/subjective");
+        TextAsset verbFile = Resources.Load<TextAsset>("CSV/verb");
 
         // The enum order gives the column: English reads column 0 and French column 1 of each
         // semicolon-separated row.
@@ -40,13 +40,13 @@ public class RandomText : MonoBehaviour
 
         #region Article
         article = new List<string>();
-        for (int i = 0; i < file.text.Split('\n').Length; i++)
+        for (int i = 0; i < articleFile.text.Split('\n').Length; i++)
         {
             // Only rows that contain a semicolon and have a non-empty cell in the chosen column
             // are kept.
-            if (file.text.Split('\n')[i].Contains(";") && file.text.Split('\n')[i].Split(';')[languageID] != string.Empty)
+            if (articleFile.text.Split('\n')[i].Contains(";") && articleFile.text.Split('\n')[i].Split(';')[languageID] != string.Empty)
             {
-                article.Add(file.text.Split('\n')[i].Split(';')[languageID]);
+                article.Add(articleFile.text.Split('\n')[i].Split(';')[languageID]);
                 int last = article.Count - 1;
                 // This strips trailing carriage returns, so files saved with Windows line endings
                 // give clean words.
@@ -60,11 +60,11 @@ public class RandomText : MonoBehaviour
 
         #region Noun
         noun = new List<string>();
-        for (int i = 0; i < file2.text.Split('\n').Length; i++)
+        for (int i = 0; i < nounFile.text.Split('\n').Length; i++)
         {
-            if (file2.text.Split('\n')[i].Contains(";") && file2.text.Split('\n')[i].Split(';')[languageID] != string.Empty)
+            if (nounFile.text.Split('\n')[i].Contains(";") && nounFile.text.Split('\n')[i].Split(';')[languageID] != string.Empty)
             {
-                noun.Add(file2.text.Split('\n')[i].Split(';')[languageID]);
+                noun.Add(nounFile.text.Split('\n')[i].Split(';')[languageID]);
                 int last = noun.Count - 1;
                 while (noun[last].Length > 0 && noun[last][noun[last].Length - 1] == '\r')
                 {
@@ -77,11 +77,11 @@ public class RandomText : MonoBehaviour
 
         #region Subjective
         subjective = new List<string>();
-        for (int i = 0; i < file3.text.Split('\n').Length; i++)
+        for (int i = 0; i < subjectiveFile.text.Split('\n').Length; i++)
         {
-            if (file3.text.Split('\n')[i].Contains(";") && file3.text.Split('\n')[i].Split(';')[languageID] != string.Empty)
+            if (subjectiveFile.text.Split('\n')[i].Contains(";") && subjectiveFile.text.Split('\n')[i].Split(';')[languageID] != string.Empty)
             {
-                subjective.Add(file3.text.Split('\n')[i].Split(';')[languageID]);
+                subjective.Add(subjectiveFile.text.Split('\n')[i].Split(';')[languageID]);
                 int last = subjective.Count - 1;
                 while (subjective[last].Length > 0 && subjective[last][subjective[last].Length - 1] == '\r')
                 {
@@ -94,14 +94,14 @@ public class RandomText : MonoBehaviour
         #region Verb
         verbSingle = new List<string>();
         verbPluriel = new List<string>();
-        for (int i = 0; i < file5.text.Split('\n').Length; i++)
+        for (int i = 0; i < verbFile.text.Split('\n').Length; i++)
         {
-            if (file5.text.Split('\n')[i].Contains(";") && file5.text.Split('\n')[i].Split(';')[languageID] != string.Empty)
+            if (verbFile.text.Split('\n')[i].Contains(";") && verbFile.text.Split('\n')[i].Split(';')[languageID] != string.Empty)
             {
                 // A verb cell holds a bracketed pair. The text after '[' up to the comma is the
                 // singular form, and the rest is the plural form.
-                verbSingle.Add(file5.text.Split('\n')[i].Split(';')[languageID].Split('[')[1].Split(',')[0]);
-                verbPluriel.Add(file5.text.Split('\n')[i].Split(';')[languageID].Split('[')[1].Split(',')[1]);
+                verbSingle.Add(verbFile.text.Split('\n')[i].Split(';')[languageID].Split('[')[1].Split(',')[0]);
+                verbPluriel.Add(verbFile.text.Split('\n')[i].Split(';')[languageID].Split('[')[1].Split(',')[1]);
 
                 int last = verbPluriel.Count - 1;
                 while (verbPluriel[last].Length > 0 && verbPluriel[last][verbPluriel[last].Length - 1] == '\r')
@@ -127,7 +127,7 @@ public class RandomText : MonoBehaviour
         int v = Random.Range(0, verbSingle.Count);
 
         // Every article except the first one in the list makes the subject plural, so the order of
-        // rows in the article file matters.
+        // rows in the article articleFile matters.
         bool isPluriel = a != 0;
 
         List<string> verbs = isPluriel ? verbPluriel : verbSingle;
