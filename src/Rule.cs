@@ -176,7 +176,7 @@ public class Rule : ScriptableObject
         // Example: amount 5 with 3 live targets gives 2 missing; candidates already targeted are
         // left out, so 2 of the shuffled new candidates are added.
         var missingTargets = amount - targets.Length;
-        //on m√©lange puis on retire les entit√©s de la liste si il y en a trop
+        //on mélange puis on retire les entités de la liste si il y en a trop
         if (newTargets.Count > amount)
         {
             newTargets.Shuffle();
@@ -185,7 +185,7 @@ public class Rule : ScriptableObject
 
         Debug.Log("found " + newTargets.Count + " potential targets");
         
-        //on ajoute les ennit√© manquantes √† la fin
+        //on ajoute les ennité manquantes à la fin
         for (var i = Mathf.Min(newTargets.Count,missingTargets) - 1; i >= 0; i--)
         {
             var newValue = newTargets[i];
@@ -232,7 +232,7 @@ public class Rule : ScriptableObject
                 }
                 break;
             
-            // L'entit√© peut marcher
+            // L'entité peut marcher
             case VerbCard.VerbList.CanWalk:
                 targetFields.AddFlag(TargetFields.MoveSpeed);
                 entityStat.moveSpeed = 1f;
@@ -287,18 +287,18 @@ public class Rule : ScriptableObject
                     // specific entities only copies them.
                     if (!IsComplementTargetingEntities() && complementFilter.targetChoice.HasFlag(EntityFilter.TargetChoice.Type))
                     {
-                        //on cr√©e il y a une transformation
+                        //on crée il y a une transformation
                         CreateDuplicate(subjectEntity,true);
                     }
-                    //l'entit√© doit se transformer en une certaine entit√© en donn√©er
+                    //l'entité doit se transformer en une certaine entité en donnéer
                     else if (IsComplementTargetingEntities())
                     {
-                        //on cr√©e il y a copie uniquement
+                        //on crée il y a copie uniquement
                         CreateDuplicate(subjectEntity,false);
                     }
                     break;
                 case VerbCard.VerbList.Eat:
-                    // on former l'enitt√© √† mang√© qu'un type d'entit√© ( complement )
+                    // on former l'enitté à mangé qu'un type d'entité ( complement )
                     if (complementTargets.Length > 0)
                         subjectEntity.typeToEatForcedByRule = complementTargets[0].stat.subType;
                     break;
