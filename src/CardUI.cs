@@ -41,9 +41,8 @@ public class CardUI : MonoBehaviour
     {
         layout = GetComponent<LayoutElement>();
 
-        // Start keeps isDragged false; it is only true while DragCard runs.
-        isDragged = true;
         anchor = transform.parent.gameObject;
+        // isDragged is only true while DragCard runs.
         isDragged = false;
 
         card.UpdateTarget();

@@ -273,7 +273,7 @@ public class Entity : MonoBehaviour
         {
             StopMovement();
         }
-        aiPath.canMove = stat.moveSpeed > 0 ? true : false;
+        aiPath.canMove = stat.moveSpeed > 0;
         aiPath.maxSpeed = stat.moveSpeed;
         aiRVOController.layer = stat.isTraversable ? default(RVOLayer) : RVOLayer.DefaultAgent;
     }
@@ -646,14 +646,13 @@ public class Entity : MonoBehaviour
     {
 
         //// Walk animation
-        bool _tempBool = true;
         // Walking is inferred from a change of position since the last frame, not from the
         // pathfinding velocity.
-        animator.SetBool("isWalk", lastPosition != transform.position && !isCarried ? true : false );
+        animator.SetBool("isWalk", lastPosition != transform.position && !isCarried);
         if (animator.GetBool("isWalk") != isMoving)
         {
             isMoving = !isMoving;
-            if (isMoving == true && isMoving == _tempBool)
+            if (isMoving)
             {
                 entitySoundManager.StartWalking();
             }

@@ -167,7 +167,7 @@ public class MenuManager : MonoBehaviour
     {
         for (int i = 0; i < islandLevelList.Count; i++)
         {
-            islandLevelList[i].SetActive(i == LevelManager.Instance.lastLevelSelected ? true : false);
+            islandLevelList[i].SetActive(i == LevelManager.Instance.lastLevelSelected);
 
             // Lays islands out on X relative to the selected one, and drops the others 5 units so
             // EnabledIslandLevel can raise them back to Y 0.
@@ -397,7 +397,7 @@ public class MenuManager : MonoBehaviour
         // up, not down like the runtime layout.
         for (int i = 0; i < islandLevelList.Count; i++)
         {
-            islandLevelList[i].SetActive(i == 2 ? true : false);
+            islandLevelList[i].SetActive(i == 2);
 
             islandLevelList[i].transform.position = new Vector3((i - 2) * distanceBetweenIslandLevels,
                 i == 2 ? 0f : 5f,

@@ -162,7 +162,7 @@ public class ObjectiveManager : MonoBehaviour
         // shows.
         UIObjectiveGroup.DOFade(0, 0.5f).SetUpdate(UpdateType.Late, true);
 
-        nextObjectiveGroup.DOFade(1, 0.5f).SetUpdate(UpdateType.Late, true); ;
+        nextObjectiveGroup.DOFade(1, 0.5f).SetUpdate(UpdateType.Late, true);
         // Only text before the first '!' is shown in the announcement; the full description stays
         // in the side panel.
         nextObjectiveNameTMP.text = string.Format(currentObjective.objectiveDescription.Split('!')[0], trackedEntities.Count.ToString(), currentObjective.maximalAmountAlive.ToString(), currentObjective.minimalAmountAlive.ToString());

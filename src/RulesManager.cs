@@ -134,11 +134,7 @@ public class RulesManager : MonoBehaviour
     {
         var newRule = ScriptableObject.CreateInstance<Rule>();
 
-        SubjectCard complement = null;
-        if (complementCard != null)
-            complement = complementCard;
-            
-        newRule.InitRule(subjectCard,verbCard,complement);
+        newRule.InitRule(subjectCard,verbCard,complementCard);
 
         AddRule(newRule);
     }
