@@ -86,7 +86,7 @@ public class CardCombiner : MonoBehaviour
         verb.RemoveCurrentCard(true, false);
         complement.RemoveCurrentCard(true, false);
 
-        DesableWaitingCarTweenCombiners();
+        DisableWaitingCardTweenCombiners();
     }
 
     public void ActiveWaitingCardTweenCombiners(bool isVerb)
@@ -102,10 +102,10 @@ public class CardCombiner : MonoBehaviour
         }
     }
 
-    public void DesableWaitingCarTweenCombiners()
+    public void DisableWaitingCardTweenCombiners()
     {
-        verb.DesableWaitingCarTween();
-        subject.DesableWaitingCarTween();
-        complement.DesableWaitingCarTween();
+        verb.DisableWaitingCardTween();
+        subject.DisableWaitingCardTween();
+        complement.DisableWaitingCardTween();
     }
 }

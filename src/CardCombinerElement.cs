@@ -54,7 +54,7 @@ public class CardCombinerElement : UICardOver
         combinerBackgroundObject.SetActive(false);
 
         SoundManager.instance.CardDropped();
-        CardCombiner.instance.DesableWaitingCarTweenCombiners();
+        CardCombiner.instance.DisableWaitingCardTweenCombiners();
 
         // Killing the running tweens first stops a waiting loop from fighting with the settle
         // move.
@@ -75,7 +75,7 @@ public class CardCombinerElement : UICardOver
         frameRight.DOLocalMoveX(90, 0.4f).SetLoops(-1, LoopType.Yoyo).SetUpdate(UpdateType.Late, true);
     }
 
-    public void DesableWaitingCarTween()
+    public void DisableWaitingCardTween()
     {
         if (card != null) return;
         frameLeft.DOKill();
@@ -155,7 +155,7 @@ public class CardCombinerElement : UICardOver
                 RemoveCurrentCard();
                 CancelFeedback(false);
                 SoundManager.instance.Click();
-                DesableWaitingCarTween();
+                DisableWaitingCardTween();
             }
         }
     }

@@ -147,7 +147,7 @@ public class CardUI : MonoBehaviour
             yield return null;
         }
 
-        CardCombiner.instance.DesableWaitingCarTweenCombiners();
+        CardCombiner.instance.DisableWaitingCardTweenCombiners();
         
         RemoveParticle();
 

@@ -83,8 +83,8 @@ public class EntityManager : MonoBehaviour
     {
         Instance = this;
         entitiesByTypes = new List<EntitiesByType>();
-        // One bucket per enum value, indexed by (int)subType; this assumes eEntityType has exactly
-        // 24 values in order from 0, or lookups go out of range.
+        // One bucket per enum value, indexed by (int)subType; this assumes eEntityType has no more
+        // than 24 values in order from 0, or lookups go out of range.
         for (int i = 0; i < 24; i++)
         {
             entitiesByTypes.Add(new EntitiesByType((eEntityType)i, new List<Entity>()));
@@ -411,26 +411,26 @@ public class EntityManager : MonoBehaviour
 
         if (entity.stat.subType == eEntityType.tree)
         {
-            List<Entity> tempEntityList = new List<Entity>();
-            int tempID = -1;
+            List<Entity> groupEntities = new List<Entity>();
+            int groupID = -1;
             foreach (EntityGroup group in treeGroupList)
             {
                 if (group.entities.Contains(entity))
                 {
-                    tempEntityList.AddRange(group.entities);
+                    groupEntities.AddRange(group.entities);
                     // The group is emptied, not removed, while it is being enumerated; empty
                     // groups are pruned in AddTreeOnGroupList.
                     group.entities.Clear();
-                    tempID = group.ID;
+                    groupID = group.ID;
                     break;
                 }
             }
-            tempEntityList.RemoveAll((x) => x == entity);
-            foreach (Entity e in tempEntityList)
+            groupEntities.RemoveAll((x) => x == entity);
+            foreach (Entity e in groupEntities)
             {
                 // Passing the old ID lets the first regrouped tree keep it, so the existing
                 // TreeSpawner for that group survives.
-                AddTreeOnGroupList(e, tempID);
+                AddTreeOnGroupList(e, groupID);
             }
         }
     }
@@ -622,21 +622,21 @@ public class EntityManager : MonoBehaviour
     /// </summary>
     public void CheckTreeGroup(Entity entity)
     {
-        List<Entity> tempEntityList = new List<Entity>();
-        int tempID = -1;
+        List<Entity> groupEntities = new List<Entity>();
+        int groupID = -1;
         foreach (EntityGroup group in treeGroupList)
         {
             if (group.entities.Contains(entity))
             {
-                tempEntityList.AddRange(group.entities);
+                groupEntities.AddRange(group.entities);
                 group.entities.Clear();
-                tempID = group.ID;
+                groupID = group.ID;
                 break;
             }
         }
-        foreach (Entity e in tempEntityList)
+        foreach (Entity e in groupEntities)
         {
-            AddTreeOnGroupList(e, tempID);
+            AddTreeOnGroupList(e, groupID);
         }
     }
 
@@ -740,9 +740,9 @@ public class EntityManager : MonoBehaviour
             }
             if (shouldSpawn)
             {
-                TreeSpawner temp =  PoolManager.Instance.SpawnTreeSpawner(treeSpawnerParent);
-                temp.group = entitygroup;
-                treeSpawnerList.Add(temp);
+                TreeSpawner newSpawner = PoolManager.Instance.SpawnTreeSpawner(treeSpawnerParent);
+                newSpawner.group = entitygroup;
+                treeSpawnerList.Add(newSpawner);
             }
         }
     }
@@ -758,17 +758,17 @@ public class EntityManager : MonoBehaviour
         {
             for (int i = 0; i < group.entities.Count; i++)
             {
-                foreach (EntityGroup group2 in treeGroupList)
+                foreach (EntityGroup otherGroup in treeGroupList)
                 {
-                    if (group.ID != group2.ID)
-                        for (int j = 0; j < group2.entities.Count; j++)
+                    if (group.ID != otherGroup.ID)
+                        for (int j = 0; j < otherGroup.entities.Count; j++)
                         {
-                            if (Vector3.Distance(group.entities[i].transform.position, group2.entities[j].transform.position) <= GameManager.Instance.globalParameter.TreeDistanceGroup)
+                            if (Vector3.Distance(group.entities[i].transform.position, otherGroup.entities[j].transform.position) <= GameManager.Instance.globalParameter.TreeDistanceGroup)
                             {
                                 // The absorbing group keeps its ID; the emptied one is pruned on
                                 // the next pass.
-                                group.entities.AddRange(group2.entities);
-                                group2.entities.Clear();
+                                group.entities.AddRange(otherGroup.entities);
+                                otherGroup.entities.Clear();
                                 return false;
                             }
                         }

@@ -31,8 +31,8 @@ public class LoadingManager : MonoBehaviour
 
         // Loads the menu scene and makes it active once done, so later GetActiveScene calls return
         // the menu rather than the boot scene.
-        AsyncOperation boot = SceneManager.LoadSceneAsync(1, LoadSceneMode.Additive);
-        boot.completed += (operation) =>
+        AsyncOperation loadMenu = SceneManager.LoadSceneAsync(1, LoadSceneMode.Additive);
+        loadMenu.completed += (operation) =>
         {
             SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(1));
         };
