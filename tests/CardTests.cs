@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Objectives, the hand, cards, the combiner, discard and named cards (jobs 6-11).</summary>
+/// <summary>Objectives, the hand, cards, the combiner, discard and named cards.</summary>
 public class CardTests : World
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>A card in the hand, the combiner, discard and named cards (jobs 8-11).</summary>
+/// <summary>A card in the hand, the combiner, discard and named cards.</summary>
 public class CombinerTests : World
 {
     static FMOD.Studio.EventInstance Sound(string path) => FMODUnity.RuntimeManager.Instances.First(i => i.path == path);

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Entity life (job 14).</summary>
+/// <summary>Entity life.</summary>
 public class LifeTests : World
 {
 

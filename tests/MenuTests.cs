@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Menus, loading, level start, game speed and debug (jobs 1-5, 22, 23).</summary>
+/// <summary>Menus, loading, level start, game speed and debug.</summary>
 public class MenuTests : World
 {
     static bool[] IslandsActive(MenuManager menu) => Enumerable.Range(0, 3).Select(i => menu.islandLevelParent.GetChild(i).gameObject.activeSelf).ToArray();

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Named cards, rules taking effect and the rule list (jobs 11-13).</summary>
+/// <summary>Named cards, rules taking effect and the rule list.</summary>
 public class RuleTests : World
 {
     static CardUI NameCard()

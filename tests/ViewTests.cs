@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Camera, entity info, sound, sky, pooled widgets, random sentence and relations (jobs 18, 19, 21, 24-27).</summary>
+/// <summary>Camera, entity info, sound, sky, pooled widgets, random sentence and relations.</summary>
 public class ViewTests : World
 {
     static CameraController Cam => CameraController.Instance;

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Village work, the registry, the wolf cave and the relation log (jobs 15-17, 20).</summary>
+/// <summary>Village work, the registry, the wolf cave and the relation log.</summary>
 public class WorldTests : World
 {
     [Fact]
