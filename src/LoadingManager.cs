@@ -29,14 +29,21 @@ public class LoadingManager : MonoBehaviour
         loadingScreen.SetActive(false);
         camera.gameObject.SetActive(false);
 
-        // Loads the menu scene and makes it active once done, so later GetActiveScene calls return
-        // the menu rather than the boot scene.
+        LoadMenuScene();
+    }
+
+    /// <summary>
+    /// Loads the menu scene and makes it active once done, so later GetActiveScene calls return
+    /// the menu rather than the boot scene, and the next LoadGame unloads the menu.
+    /// </summary>
+    private AsyncOperation LoadMenuScene()
+    {
         AsyncOperation loadMenu = SceneManager.LoadSceneAsync(1, LoadSceneMode.Additive);
         loadMenu.completed += (operation) =>
         {
             SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(1));
         };
-
+        return loadMenu;
     }
 
     public void LoadGame(int sceneToLoad)
@@ -81,14 +88,7 @@ public class LoadingManager : MonoBehaviour
         // Assumes the level at build index 2 is the one loaded; LoadGame accepts any index, but
         // this only unloads index 2.
         scenesLoading.Add(SceneManager.UnloadSceneAsync(2));
-        // The menu is made active once loaded, so the next LoadGame unloads it and not the boot
-        // scene.
-        AsyncOperation loadMenu = SceneManager.LoadSceneAsync(1, LoadSceneMode.Additive);
-        loadMenu.completed += (operation) =>
-        {
-            SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(1));
-        };
-        scenesLoading.Add(loadMenu);
+        scenesLoading.Add(LoadMenuScene());
 
         StartCoroutine(GetSceneLoadProgress());
         StartCoroutine(GetTotalProgress());
